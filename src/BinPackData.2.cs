@@ -1,0 +1,56 @@
+/*
+ * Size and unit enumerations used by Photo, PhotoSize and PrintRequester; XmlSerializer writes
+ * them by name.
+ */
+using System;
+using System.Xml.Serialization;
+using Microsoft.Win32;
+using HPQUTILLib;
+
+
+
+namespace VeltaTro
+{
+	#region Enumerations
+
+	[Serializable]
+	public enum PhotoSizeEnum 
+	{
+		in2p5x3p25,
+		in3x4,
+		in3p5x5,
+		/// <summary>
+		/// Integer value 3; PrintRequester uses it for every DPOF image.
+		/// </summary>
+		in4x6,
+		in5x7,
+		in6x8,
+		in8x10,
+		cm6x8,
+		cm7x10,
+		cm9x13,
+		cm10x15,
+		cm13x18,
+		cm15x21,
+		cm18x24,
+		cm20x25,
+		Card,
+		ESize,
+		LSize,
+		L2Size,
+		Mutsugiri,
+		FullPage,
+		Custom,
+	};
+
+	[Serializable]
+	public enum UnitEnum 
+	{
+		Inches,				// units in inches
+		Millimeters,		// units in mm
+		Centimeters,		// units in cm
+	};
+
+	#endregion
+
+}

@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+using Microsoft.Win32;
+using HPQUTILLib;
+
+namespace VeltaTro
+{
+}
