@@ -49,6 +49,18 @@ namespace VeltaTro
     /// </summary>
     static DateCheckerData data = null;
 
+    public DateChecker()
+    {
+      if (data == null)
+      {
+        data = new DateCheckerData();
+      }
+      sixMonths = TimeSpan.FromDays(182);
+      futureDate = DateTime.MaxValue;
+      oldDate = DateTime.MinValue;
+      deviceThreshold = TimeSpan.FromDays(1);
+    }
+
     public string DateInfo
     {
       get
