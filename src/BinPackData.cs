@@ -202,6 +202,42 @@ namespace VeltaTro {
     private const int HOW_MANY_SIZES = 26;
 
     /// <summary>
+    /// Fills both tables, indexed by PhotoSizeEnum value; the slots past the last value stay empty.
+    /// Each size is given in its own unit, and Custom takes its measures from the PhotoSize.
+    /// </summary>
+    static BinPackData() {
+      foreach (PhotoSizeEnum size in Enum.GetValues(typeof(PhotoSizeEnum))) {
+        PhotoSizeName[(int) size] = size.ToString();
+      }
+      SetSize(PhotoSizeEnum.in2p5x3p25, 2.5f, 3.25f, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in3x4, 3, 4, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in3p5x5, 3.5f, 5, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in4x6, 4, 6, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in5x7, 5, 7, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in6x8, 6, 8, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.in8x10, 8, 10, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.cm6x8, 6, 8, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm7x10, 7, 10, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm9x13, 9, 13, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm10x15, 10, 15, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm13x18, 13, 18, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm15x21, 15, 21, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm18x24, 18, 24, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.cm20x25, 20, 25, UnitEnum.Centimeters);
+      SetSize(PhotoSizeEnum.Card, 54, 86, UnitEnum.Millimeters);
+      SetSize(PhotoSizeEnum.ESize, 83, 117, UnitEnum.Millimeters);
+      SetSize(PhotoSizeEnum.LSize, 89, 127, UnitEnum.Millimeters);
+      SetSize(PhotoSizeEnum.L2Size, 127, 178, UnitEnum.Millimeters);
+      SetSize(PhotoSizeEnum.Mutsugiri, 203, 254, UnitEnum.Millimeters);
+      SetSize(PhotoSizeEnum.FullPage, 8.5f, 11, UnitEnum.Inches);
+      SetSize(PhotoSizeEnum.Custom, 0, 0, UnitEnum.Inches);
+    }
+
+    static void SetSize(PhotoSizeEnum size, Single w, Single h, UnitEnum ue) {
+      PhotoSizeSize[(int) size] = new TwoDimUnits(w, h, ue);
+    }
+
+    /// <summary>
     /// Set to "1.1" by the constructor; GetHashCode and ToString call methods on it, so it must not
     /// be null when they run.
     /// </summary>
