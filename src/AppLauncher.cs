@@ -47,8 +47,9 @@ namespace VeltaTro
       process = Process.Start(path, arguments);
 
       // A program that does not reach an idle input loop within two minutes is killed and reported
-      // as not started.
-      if (!process.WaitForInputIdle(2 * 60 * 1000))     //  2 minutes
+      // as not started. Only Windows has an input-idle state to wait for.
+      if (Environment.OSVersion.Platform == PlatformID.Win32NT &&
+          !process.WaitForInputIdle(2 * 60 * 1000))     //  2 minutes
       {
         process.Kill();
         throw new System.Exception("Did not start program " + path);

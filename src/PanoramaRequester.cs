@@ -254,7 +254,7 @@ namespace VeltaTro
 			bool useXml = true ;
 			if (useXml) {
 				CreateArcsoftStitchingXml(photos) ;
-				ExecutePanoApp(panXmlFile) ;
+				ExecutePanoApp("\"" + panXmlFile + "\"") ;
 			} else {
 				string arguments = ArgumentString(photos) ;
 				ExecutePanoApp(arguments) ;
@@ -350,8 +350,8 @@ namespace VeltaTro
 		}
 
 		/// <summary>
-		/// LookupApplication runs first and may throw before anything starts. The program gets
-		/// 120000 ms, two minutes, to reach an idle input state, or it is killed. Either way the
+		/// LookupApplication runs first and may throw before anything starts. On Windows the program
+		/// gets 120000 ms, two minutes, to reach an idle input state, or it is killed. Either way the
 		/// call blocks until the process exits, then returns its exit code.
 		/// </summary>
 		int ExecutePanoApp(string arguments) {
@@ -371,7 +371,7 @@ namespace VeltaTro
 				p = Process.Start(panoApp, arguments) ;
 			}
 
-			if (!p.WaitForInputIdle(120000)) {
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT && !p.WaitForInputIdle(120000)) {
 				p.Kill() ;
 			}
 			p.WaitForExit() ;
