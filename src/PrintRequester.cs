@@ -111,10 +111,10 @@ namespace VeltaTro
 					for(int image = 0; image < images.Count; image++) {
 						string path = images[image];
 						name = CrackPath(path);
-						// Looks up the bare name in the map; an image listed twice becomes two
-						// separate Photo entries.
+						// Looks up the bare name in the map; an image not in it is left out, and an
+						// image listed twice becomes two separate Photo entries.
 						name = mapHash[name] ;
-						if (name != "") {
+						if (!String.IsNullOrEmpty(name)) {
 							Photo photo = new Photo();
 							photo.Path = name;
 							// Create a PhotoSize collection of different sizes
