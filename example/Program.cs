@@ -28,9 +28,11 @@ namespace VeltaTro.Example
     {
       int failed = 0;
       int next = 0;
-      while (next < args.Length || args.Length == 0)
+      if (args.Length == 0)
+        Console.WriteLine(usage);
+      while (next < args.Length)
       {
-        int job = args.Length == 0 ? -1 : Array.IndexOf(jobs, args[next]);
+        int job = Array.IndexOf(jobs, args[next]);
         int count = job < 0 ? 0 : argumentCounts[job];
         // dates takes an optional new first date: any word after FILEINFO that is not a job name.
         if (job == 0 && next + 2 < args.Length && Array.IndexOf(jobs, args[next + 2]) < 0)
@@ -54,7 +56,7 @@ namespace VeltaTro.Example
         }
         next += count + 1;
       }
-      return failed == 0 ? 0 : 1;
+      return args.Length == 0 ? 2 : failed == 0 ? 0 : 1;
     }
 
     static void Run(string job, string[] a)

@@ -65,6 +65,7 @@ namespace VeltaTro.Tests
       names.AddNamespace("file", "http://ns.osta.org/manifest/1.0/");
       names.AddNamespace("mpv", "http://ns.osta.org/mpv/1.0/");
       names.AddNamespace("mpvp", "http://ns.osta.org/mpv/presentation/1.0/");
+      names.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
       return names;
     }
 
@@ -80,7 +81,7 @@ namespace VeltaTro.Tests
       Assert.True(new MpvWriter().CreateXmlFile(file, "Trip", new ArrayList {"/pics/b.jpg", "/pics/a.jpg"}));
       XmlDocument album = Album(file);
       XmlNamespaceManager names = Names(album);
-      Assert.Equal("Trip", album.SelectSingleNode("//dc:title", AddDc(names)).InnerText);
+      Assert.Equal("Trip", album.SelectSingleNode("//dc:title", names).InnerText);
       XmlNodeList refs = album.SelectNodes("file:Manifest/mpvp:Album/mpvp:Foreground/mpv:StillRef/@mpv:idRef", names);
       XmlNodeList stills = album.SelectNodes("file:Manifest/mpv:AssetList/mpv:Still", names);
       Assert.Equal(3, stills.Count);
@@ -92,12 +93,6 @@ namespace VeltaTro.Tests
         Assert.Equal(expected[i], stills[i].SelectSingleNode("mpv:LastURL", names).InnerText);
       }
       Transfer.ForgetRememberedFiles();
-    }
-
-    static XmlNamespaceManager AddDc(XmlNamespaceManager names)
-    {
-      names.AddNamespace("dc", "http://purl.org/dc/elements/1.1/");
-      return names;
     }
 
     [Fact]
