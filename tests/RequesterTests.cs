@@ -88,7 +88,7 @@ namespace VeltaTro.Tests
       for (int i = 0; i < 2; i++)
       {
         Assert.Equal(Transfer.Photo(photos[i]), job.PhotoList[i].Path);
-        Assert.Equal(1, job.PhotoList[i].PhotoSizeList.Count);
+        Assert.Single(job.PhotoList[i].PhotoSizeList);
         Assert.Equal(PhotoSizeEnum.in4x6, job.PhotoList[i].PhotoSizeList[0].StandardSize);
         Assert.Equal(copies[i], job.PhotoList[i].PhotoSizeList[0].Quantity);
       }
