@@ -29,7 +29,10 @@ namespace VeltaTro.Example
       int failed = 0;
       int next = 0;
       if (args.Length == 0)
+      {
         Console.WriteLine(usage);
+        return 2;
+      }
       while (next < args.Length)
       {
         int job = Array.IndexOf(jobs, args[next]);
@@ -56,7 +59,7 @@ namespace VeltaTro.Example
         }
         next += count + 1;
       }
-      return args.Length == 0 ? 2 : failed == 0 ? 0 : 1;
+      return failed == 0 ? 0 : 1;
     }
 
     static void Run(string job, string[] a)

@@ -19,8 +19,8 @@ done
 
 # key FOLDER NAME VALUE [NAME VALUE ...]: one registry key with its string values
 key() {
-  mkdir -p "$reg/$1"
   local folder="$reg/$1"; shift
+  mkdir -p "$folder"
   { echo "<values>"
     while [ $# -gt 0 ]; do echo "  <value name=\"$1\" type=\"string\">$2</value>"; shift 2; done
     echo "</values>"; } > "$folder/values.xml"

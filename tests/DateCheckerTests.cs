@@ -2,7 +2,6 @@
  * Jobs 9 and 10 of shared/JOBS.md: DateChecker as the host's IDateChecker.
  */
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 using Xunit;
@@ -11,11 +10,6 @@ namespace VeltaTro.Tests
 {
   public class DateCheckerTests
   {
-    static string Format(DateTime date)
-    {
-      return date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-    }
-
     [Fact]
     public void DateInfoGivesRangeAndShiftMovesEveryPhoto()
     {
@@ -28,14 +22,14 @@ namespace VeltaTro.Tests
       Assert.True(checker.HasSuspiciousDates);
 
       TimeSpan shift = TimeSpan.FromDays(3);
-      checker.NewFirstDate = Format(Transfer.Modified[2] + shift);
+      checker.NewFirstDate = Transfer.Format(Transfer.Modified[2] + shift);
       Assert.Equal((Transfer.Modified[2] + shift).ToShortDateString(), checker.NewFirstDate);
       Assert.Equal((Transfer.Modified[1] + shift).ToLongDateString(), checker.NewLastDate);
       XmlDocument shifted = new XmlDocument();
       shifted.LoadXml(checker.GetDateInfoXml());
       XmlNodeList modified = shifted.SelectNodes("fileInfo/file/modified");
       for (int i = 0; i < 3; i++)
-        Assert.Equal(Format(Transfer.Modified[i] + shift), modified[i].InnerText);
+        Assert.Equal(Transfer.Format(Transfer.Modified[i] + shift), modified[i].InnerText);
 
       checker.FileMapping = Transfer.FileInfo;
       checker.AdjustPhotoDates();
@@ -47,8 +41,8 @@ namespace VeltaTro.Tests
     public void RecentDatesAreNotSuspicious()
     {
       IDateChecker checker = new DateChecker();
-      checker.DateInfo = "<fileInfo><file><modified>" + Format(DateTime.Now.AddDays(-30)) +
-        "</modified></file><file><modified>" + Format(DateTime.Now.AddDays(30)) + "</modified></file></fileInfo>";
+      checker.DateInfo = "<fileInfo><file><modified>" + Transfer.Format(DateTime.Now.AddDays(-30)) +
+        "</modified></file><file><modified>" + Transfer.Format(DateTime.Now.AddDays(30)) + "</modified></file></fileInfo>";
       Assert.Equal(2, checker.NumPhotos);
       Assert.False(checker.HasSuspiciousDates);
     }
@@ -58,7 +52,7 @@ namespace VeltaTro.Tests
     {
       DateChecker checker = new DateChecker();
       Func<TimeSpan, bool> bad = off =>
-        checker.BadDeviceDate("<devicetime>" + Format(DateTime.Now + off) + "</devicetime>");
+        checker.BadDeviceDate("<devicetime>" + Transfer.Format(DateTime.Now + off) + "</devicetime>");
       Assert.False(bad(TimeSpan.FromMinutes(5)));
       Assert.False(bad(TimeSpan.FromMinutes(-5)));
       Assert.True(bad(TimeSpan.FromDays(3 * 365)));

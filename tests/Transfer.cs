@@ -36,7 +36,7 @@ namespace VeltaTro.Tests
       {
         File.WriteAllText(Photo(i), "");
         FileInfo += "<file><camerapath>DCIM/100TEST/" + Name(i) + "</camerapath><pcpath>" + Photo(i) +
-          "</pcpath><modified>" + Modified[i].ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) +
+          "</pcpath><modified>" + Format(Modified[i]) +
           "</modified><status>" + (i == 2 ? "found" : "new") + "</status></file>";
       }
       FileInfo += "</fileInfo>";
@@ -49,6 +49,12 @@ namespace VeltaTro.Tests
       p.WaitForExit();
       Assert.Equal(0, p.ExitCode);
       Environment.SetEnvironmentVariable("STAND_IN_LOG", log);
+    }
+
+    /// <summary>A date as fileInfo and the camera's clock give it.</summary>
+    public static string Format(DateTime date)
+    {
+      return date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
     }
 
     public static string Name(int i)
