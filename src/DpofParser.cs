@@ -146,8 +146,8 @@ namespace VeltaTro
         }
       }
 
-      // The last job is kept only if it has an image and is not an index print.
-      if (newlineWritten && !newjob.IndexPrint) 
+      // The last job is kept if it has an image, as a header keeps the ones before it.
+      if (newlineWritten)
         returnarray.Add(newjob);
 
       return returnarray;

@@ -33,6 +33,10 @@ namespace VeltaTro.Tests
       Assert.Equal("../DCIM/100TEST/IMG_0004.JPG", items[2].GetImages()[0]);
 
       Assert.Equal(3 * 2 + 1 + 1, DpofParser.DpofCounter(order));
+
+      // An index job at the end is returned like one in the middle.
+      DpofItem last = (DpofItem) Assert.Single(new DpofParser("[JOB]\nPRT TYP = IDX\n<IMG SRC = \"a.JPG\">\n").Parse());
+      Assert.True(last.IndexPrint);
     }
 
     [Fact]
