@@ -118,14 +118,14 @@ namespace VeltaTro
 
 		private void AddFileWithThumbnail(String fileName, String screen, String thumbnail)
 		{
-			// IDs are "ID" plus the running number: image 5 gets ID5, with ID51 for its screen
-			// copy and ID50 for its thumbnail.
+			// IDs are "ID" plus the running number: image 5 gets ID5, with ID5_1 for its screen
+			// copy and ID5_0 for its thumbnail.
 			string imageNumberString = "ID" + imageNumber.ToString();
 			++imageNumber;
 
 			string id = imageNumberString;
-			string id1 = imageNumberString + "1";
-			string id0 = imageNumberString + "0";
+			string id1 = imageNumberString + "_1";
+			string id0 = imageNumberString + "_0";
 
 			AddToAlbum(id);
 			AddAsset(screen, id1);

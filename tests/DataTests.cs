@@ -103,19 +103,28 @@ namespace VeltaTro.Tests
     public void MpvAlbumWithRenditionsLinksScreenAndThumbnail()
     {
       string file = Path.Combine(Transfer.Root, "renditions.pvm");
-      Assert.True(new MpvWriter().CreateXmlFile(file, "Trip", new ArrayList {"/pics/a.jpg"},
-        new ArrayList {"/screen/a.jpg"}, new ArrayList {"/thumbs/a.jpg"}));
+      ArrayList files = new ArrayList(), screens = new ArrayList(), thumbnails = new ArrayList();
+      for (int i = 0; i < 11; i++)
+      {
+        files.Add("/pics/" + i + ".jpg");
+        screens.Add("/screen/" + i + ".jpg");
+        thumbnails.Add("/thumbs/" + i + ".jpg");
+      }
+      Assert.True(new MpvWriter().CreateXmlFile(file, "Trip", files, screens, thumbnails));
       XmlDocument album = Album(file);
       XmlNamespaceManager names = Names(album);
-      Assert.Equal("ID0", album.SelectSingleNode("//mpvp:Foreground/mpv:StillRef/@mpv:idRef", names).Value);
-      Func<string, string> url = id =>
-        album.SelectSingleNode("//mpv:Still[@mpv:id='" + id + "']/mpv:LastURL", names).InnerText;
-      Assert.Equal("/pics/a.jpg", url("ID0"));
-      Assert.Equal("/screen/a.jpg", url("ID01"));
-      Assert.Equal("/thumbs/a.jpg", url("ID00"));
-      XmlNode main = album.SelectSingleNode("//mpv:Still[@mpv:id='ID0']", names);
-      Assert.Equal("ID01", main.SelectSingleNode("mpv:Rendition[@mpv:renditionUsage='screen']/mpv:StillRef/@mpv:idRef", names).Value);
-      Assert.Equal("ID00", main.SelectSingleNode("mpv:Rendition[@mpv:renditionUsage='thumbnail']/mpv:StillRef/@mpv:idRef", names).Value);
+      Assert.Equal("ID1", album.SelectNodes("//mpvp:Foreground/mpv:StillRef/@mpv:idRef", names)[1].Value);
+      ArrayList ids = new ArrayList();
+      foreach (XmlNode id in album.SelectNodes("//mpv:Still/@mpv:id", names))
+        if (!ids.Contains(id.Value)) ids.Add(id.Value);
+      Assert.Equal(33, ids.Count);
+      XmlNode main = album.SelectSingleNode("//mpv:Still[@mpv:id='ID1']", names);
+      Assert.Equal("/pics/1.jpg", main.SelectSingleNode("mpv:LastURL", names).InnerText);
+      Func<string, string> rendition = usage => album.SelectSingleNode("//mpv:Still[@mpv:id='" +
+        main.SelectSingleNode("mpv:Rendition[@mpv:renditionUsage='" + usage + "']/mpv:StillRef/@mpv:idRef",
+        names).Value + "']/mpv:LastURL", names).InnerText;
+      Assert.Equal("/screen/1.jpg", rendition("screen"));
+      Assert.Equal("/thumbs/1.jpg", rendition("thumbnail"));
     }
 
     static Photo NewPhoto(string path, PhotoSizeEnum size, int quantity)
