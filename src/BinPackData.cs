@@ -74,19 +74,16 @@ namespace VeltaTro {
       int rval = 0;
       switch(_Units) {
         case UnitEnum.Inches:
-          // Gives hundredths of an inch: 4 in gives 400.5, and Convert.ToInt32 returns 400 because
-          // it rounds half to even rather than truncating.
-          rval = Convert.ToInt32(_Width * 100.0 + 0.5);
+          // Gives hundredths of an inch, rounded to the nearest: 4 in gives 400.
+          rval = Convert.ToInt32(_Width * 100.0);
           break;
         case UnitEnum.Centimeters:
-          // Converts through 2.54 cm per inch: 5 cm gives 500 / 2.54 = 196.85, plus 0.5 is 197.35,
-          // which rounds to 197.
-          rval = Convert.ToInt32((_Width * 100.0)/2.54 + 0.5);
+          // Converts through 2.54 cm per inch: 5 cm gives 500 / 2.54 = 196.85, which rounds to 197.
+          rval = Convert.ToInt32((_Width * 100.0)/2.54);
           break;
         case UnitEnum.Millimeters:
-          // Uses 25.4 mm per inch in the same way: 10 mm gives 39.37 + 0.5 = 39.87, which rounds
-          // to 40.
-          rval = Convert.ToInt32((_Width * 100.0)/25.4 + 0.5);
+          // Uses 25.4 mm per inch in the same way: 10 mm gives 39.37, which rounds to 39.
+          rval = Convert.ToInt32((_Width * 100.0)/25.4);
           break;
       }
       return rval;
@@ -359,9 +356,9 @@ namespace VeltaTro {
     /// as recommended in the “Design Guidelines for Class Library Developers”.
     /// </remarks>
     public static bool operator== (BinPackData x, BinPackData y) {
-      // Delegates to Equals, so == means equal fields rather than the same object; x must not be
-      // null because Equals is called on it.
-      return x.Equals(y);
+      // Delegates to Equals, so == means equal fields rather than the same object; two nulls are
+      // equal and a null never equals an instance.
+      return Object.Equals(x, y);
     }
 
     /// <summary>
@@ -371,7 +368,7 @@ namespace VeltaTro {
     /// <param name="y">Second instance to compare</param>
     /// <returns>False if structurally equal, true otherwise</returns>
     public static bool operator!= (BinPackData x, BinPackData y) {
-      return !x.Equals(y);
+      return !Object.Equals(x, y);
     }
 
     /// <summary>

@@ -52,11 +52,11 @@ namespace VeltaTro
 
 		public static bool operator==(Photo x, Photo y) 
 		{
-			return x.Equals(y);
+			return object.Equals(x, y);
 		}
 		public static bool operator!=(Photo x, Photo y) 
 		{
-			return !x.Equals(y);
+			return !object.Equals(x, y);
 		}
 
 		public override int GetHashCode()
@@ -135,12 +135,12 @@ namespace VeltaTro
 
 		public static bool operator==(PhotoSize x, PhotoSize y) 
 		{
-			return x.Equals(y);
+			return object.Equals(x, y);
 		}
 
 		public static bool operator!=(PhotoSize x, PhotoSize y) 
 		{
-			return !x.Equals(y);
+			return !object.Equals(x, y);
 		}
 
 		public override int GetHashCode()

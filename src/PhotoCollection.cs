@@ -66,12 +66,12 @@ namespace VeltaTro
 
 		public static bool operator==(PhotoCollection x, PhotoCollection y) 
 		{
-			return x.Equals(y);
+			return object.Equals(x, y);
 		}
 
 		public static bool operator!=(PhotoCollection x, PhotoCollection y) 
 		{
-			return !x.Equals(y);
+			return !object.Equals(x, y);
 		}
 
 		public override int GetHashCode()

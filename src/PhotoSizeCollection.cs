@@ -78,12 +78,12 @@ namespace VeltaTro
 
 		public static bool operator==(PhotoSizeCollection x, PhotoSizeCollection y) 
 		{
-			return x.Equals(y);
+			return object.Equals(x, y);
 		}
 
 		public static bool operator!=(PhotoSizeCollection x, PhotoSizeCollection y) 
 		{
-			return !x.Equals(y);
+			return !object.Equals(x, y);
 		}
 
 		public override int GetHashCode()

@@ -181,15 +181,29 @@ namespace VeltaTro.Tests
     }
 
     [Fact]
+    public void EqualityOperatorsTakeNull()
+    {
+      BinPackData noData = null;
+      Photo noPhoto = null;
+      PhotoSize noSize = null;
+      Assert.True(noData == null);
+      Assert.True(TwoPhotos() != noData);
+      Assert.True(noPhoto == null);
+      Assert.False(new Photo() == noPhoto);
+      Assert.True(noSize == null);
+      Assert.True(noSize != new PhotoSize());
+    }
+
+    [Fact]
     public void StandardizeGivesHundredthsOfAnInchShorterSideFirst()
     {
       Assert.Equal(400, new OneDimUnits(4, UnitEnum.Inches).Standardize());
       Assert.Equal(197, new OneDimUnits(5, UnitEnum.Centimeters).Standardize());
-      Assert.Equal(40, new OneDimUnits(10, UnitEnum.Millimeters).Standardize());
+      Assert.Equal(39, new OneDimUnits(10, UnitEnum.Millimeters).Standardize());
       Assert.Equal(new Size(400, 600), new TwoDimUnits(6, 4, UnitEnum.Inches).Standardize());
       Assert.Equal(new Size(400, 600), BinPackData.PhotoSizeSize[(int) PhotoSizeEnum.in4x6].Standardize());
       Assert.Equal(new Size(394, 591), BinPackData.PhotoSizeSize[(int) PhotoSizeEnum.cm10x15].Standardize());
-      Assert.Equal(new Size(351, 500), BinPackData.PhotoSizeSize[(int) PhotoSizeEnum.LSize].Standardize());
+      Assert.Equal(new Size(350, 500), BinPackData.PhotoSizeSize[(int) PhotoSizeEnum.LSize].Standardize());
     }
 
     [Fact]
