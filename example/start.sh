@@ -9,7 +9,7 @@ exe="$top/example/bin/Debug/net48/Example.exe"
 run="$top/.run"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$run/registry"
 "$top/stubs/install.sh" "$run"
-mkdir -p "$run/turboapps" "$run/photos/set1" "$run/photos/set2"
+mkdir -p "$run/photos/set1" "$run/photos/set2"
 for photo in set1/IMG_0001.JPG set1/IMG_0002.JPG set2/IMG_0003.JPG set2/IMG_0004.JPG; do
   touch -a "$run/photos/$photo"
 done

@@ -27,7 +27,7 @@ namespace VeltaTro
 	{
 		public TurboAppLauncher()
 		{
-			// Throws if turboapps does not exist, since this runs before any directory is created.
+			Directory.CreateDirectory("turboapps") ;
 			Array fileList = Directory.GetFiles("turboapps") ;
 			foreach (string file in fileList) {
 				File.Delete(file) ;

@@ -127,7 +127,10 @@ namespace VeltaTro.Tests
     [Fact]
     public void TurboAppIntentsWriteLauncherAndFileList()
     {
-      Directory.SetCurrentDirectory(Transfer.Root);
+      // The launcher's folder is made on the first run.
+      string work = Path.Combine(Transfer.Root, "turbo");
+      Directory.CreateDirectory(work);
+      Directory.SetCurrentDirectory(work);
       string turbo = Intent("12", "Slideshow", "TurboApps",
         "<service type=\"turboapp\"><blades><blade><Slideshow/></blade></blades></service>");
       string intents = Intents(File(0, turbo), File(1, turbo + email));
@@ -135,7 +138,7 @@ namespace VeltaTro.Tests
       // Opening the .trb through the shell is not available under Mono (shared/NOTES.md 8).
       Transfer.Runs(0, () => Assert.Throws<Win32Exception>(() =>
         new EServiceRequester().SExecute(intents, Transfer.FileInfo, "42")));
-      string folder = Path.Combine(Transfer.Root, "turboapps");
+      string folder = Path.Combine(work, "turboapps");
       Assert.Equal(new[] {Transfer.Photo(0), Transfer.Photo(1)},
         System.IO.File.ReadAllLines(Path.Combine(folder, "Slideshow.txt")));
       XmlDocument trb = new XmlDocument();

@@ -30,7 +30,6 @@ namespace VeltaTro.Tests
     {
       if (Directory.Exists(Root)) Directory.Delete(Root, true);
       Directory.CreateDirectory(Photos);
-      Directory.CreateDirectory(Path.Combine(Root, "turboapps"));
       FileInfo = "<fileInfo>";
       for (int i = 0; i < Modified.Length; i++)
       {
