@@ -15,6 +15,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Text;
 using System.Globalization;
+using System.Security;
 using Microsoft.Win32;
 using HPQUTILLib ;
 using System.IO;
@@ -303,6 +304,9 @@ namespace VeltaTro
 				photos.Add(fileMapping[Path.GetFileName(path)]) ;
 			}
 			string panDir = CreateHPStitchingXml(panId, photos, width) ;
+			// A definition that could not be written has already counted its failure.
+			if (panDir == "")
+				return ;
 
 			// The path is quoted so that spaces in it stay within one argument.
 			int err = ExecutePanoApp("\"" + panXmlFile + "\"") ;
@@ -399,14 +403,14 @@ namespace VeltaTro
 			NewNode(parameters, "selection",				xmlSelection) ;
 			NewNode(parameters, "layout", string.Format(xmlLayout, photos.Count)) ;
 			NewNode(parameters, "confirm",				xmlConfirm) ;
-			NewNode(parameters, "save", string.Format(xmlSave, folder, panFileName)) ;
+			NewNode(parameters, "save", string.Format(xmlSave, SecurityElement.Escape(folder), SecurityElement.Escape(panFileName))) ;
 
 			MpvWriter.RememberFile(folder + "\\" + panFileName) ;
 
 			XmlNode files = ((XmlNode)doc).SelectSingleNode("printlist/files") ;
 
 			foreach (string  photo in photos.ToArray(typeof(String))) {
-				NewNode(files, "file", photo) ;
+				NewNode(files, "file", SecurityElement.Escape(photo)) ;
 			}
 
 			XmlTextWriter writer = new XmlTextWriter(panXmlFile, null) ;
@@ -440,12 +444,12 @@ namespace VeltaTro
 			XmlNode parameters	= ((XmlNode)doc).SelectSingleNode("PanoramaDefinition/parameters" );
 			try {
 				NewNode(parameters, "layout", string.Format(xmlHpLayout, width)) ;
-				NewNode(parameters, "save", string.Format(xmlHpSave, folder, panFileName)) ;
+				NewNode(parameters, "save", string.Format(xmlHpSave, SecurityElement.Escape(folder), SecurityElement.Escape(panFileName))) ;
 				XmlNode files = ((XmlNode)doc).SelectSingleNode("PanoramaDefinition/files") ;
 				NewNode(files, "inputfiletype", "JPG") ;
 
 				foreach (string  photo in photos.ToArray(typeof(String))) {
-					NewNode(files, "file", photo) ;
+					NewNode(files, "file", SecurityElement.Escape(photo)) ;
 				}
 				panFile = folder + "\\" + panFileName;
 				XmlTextWriter writer = new XmlTextWriter(panXmlFile, null) ;
@@ -463,8 +467,8 @@ namespace VeltaTro
 
 
 		/// <summary>
-		/// s is parsed as markup through InnerXml, so text placed here, photo paths included, must
-		/// not contain characters that are special in XML, or an XmlException is thrown.
+		/// s is parsed as markup through InnerXml, so callers escape the text they place in it,
+		/// photo paths included, or an XmlException is thrown.
 		/// </summary>
 		void NewNode(XmlNode parent, string element, string s)
 		{
@@ -514,7 +518,7 @@ namespace VeltaTro
 			}
 			
 			string panoApp = (string) key.GetValue(appPathKey) ;
-			if (StitchType == TStitchingType.STITCH_HP) {
+			if (StitchType == TStitchingType.STITCH_HP && panoApp != null) {
 				string appFolder = (string) key.GetValue("AppFolder") ;
 				string fullPath = appFolder + "\\" + panoApp ;
 				panoApp = fullPath ;
@@ -566,6 +570,8 @@ namespace VeltaTro
 				photos.Sort() ;
 
 				string panDir = CreateHPStitchingXml(panId, photos, width) ;
+				if (panDir == "")
+					continue ;
 				try {
 					int err = ExecutePanoApp("\"" + panXmlFile + "\"") ;
 					if (0 != err) {
