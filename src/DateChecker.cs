@@ -137,7 +137,8 @@ namespace VeltaTro
     {
       get
       {
-        return data.newFirstDate.ToShortDateString();
+        // Month first, as the setter reads it, whatever the culture.
+        return data.newFirstDate.ToString("d", CultureInfo.InvariantCulture);
       }
       set 
       {

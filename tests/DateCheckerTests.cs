@@ -2,7 +2,9 @@
  * Jobs 9 and 10 of shared/JOBS.md: DateChecker as the host's IDateChecker.
  */
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -23,7 +25,20 @@ namespace VeltaTro.Tests
 
       TimeSpan shift = TimeSpan.FromDays(3);
       checker.NewFirstDate = Transfer.Format(Transfer.Modified[2] + shift);
-      Assert.Equal((Transfer.Modified[2] + shift).ToShortDateString(), checker.NewFirstDate);
+      string newFirstDate = Transfer.Format(Transfer.Modified[2] + shift).Substring(0, 10);
+      Assert.Equal(newFirstDate, checker.NewFirstDate);
+      // Read and written back on a day-first culture, the date stays.
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+      try
+      {
+        checker.NewFirstDate = checker.NewFirstDate;
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
+      Assert.Equal(newFirstDate, checker.NewFirstDate);
       Assert.Equal((Transfer.Modified[1] + shift).ToLongDateString(), checker.NewLastDate);
       XmlDocument shifted = new XmlDocument();
       shifted.LoadXml(checker.GetDateInfoXml());
