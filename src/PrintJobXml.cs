@@ -1,7 +1,0 @@
-using System.Xml.Serialization;
-using Microsoft.Win32;
-using HPQUTILLib;
-
-namespace VeltaTro
-{
-}
