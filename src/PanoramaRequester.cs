@@ -199,7 +199,7 @@ namespace VeltaTro
 			doc.LoadXml(intent) ;
 			string xpath = "/intents/file/intent/panorama/panid" ;
 
-			foreach (XmlNode node in  ((XmlNode)doc).SelectNodes(xpath)) {
+			foreach (XmlNode node in  doc.SelectNodes(xpath)) {
 				string panId = node.InnerXml ;
 				if (-1 == sequences.IndexOf(panId)) {
 					sequences.Add(panId) ;
@@ -246,8 +246,8 @@ namespace VeltaTro
 
 			string xpath = "/intents/file[intent/panorama/panid='" + panId + "']" ;
 
-			foreach (XmlNode node in  ((XmlNode)doc).SelectNodes(xpath)) {
-				string path = ((XmlNode)node.Attributes["path"]).Value ;
+			foreach (XmlNode node in  doc.SelectNodes(xpath)) {
+				string path = node.Attributes["path"].Value ;
 				photos.Add(fileMapping[Path.GetFileName(path)]) ;
 			}
 			photos.Sort() ;
@@ -277,10 +277,10 @@ namespace VeltaTro
 			ArrayList photos = new ArrayList() ;
 
 			string xpath = "/intents/file/intent/panorama[panid='" + panId + "']/layout" ;
-			XmlNode layout = ((XmlNode)doc).SelectSingleNode(xpath) ;
-			string type		= ((XmlNode)layout.Attributes["type"]).Value ;
-			int width		= Convert.ToInt32(((XmlNode)layout.Attributes["width"]).Value) ;
-			int height		= Convert.ToInt32(((XmlNode)layout.Attributes["height"]).Value) ;
+			XmlNode layout = doc.SelectSingleNode(xpath) ;
+			string type		= layout.Attributes["type"].Value ;
+			int width		= Convert.ToInt32(layout.Attributes["width"].Value) ;
+			int height		= Convert.ToInt32(layout.Attributes["height"].Value) ;
 
 			doc.LoadXml(intent) ;
 			xpath = "/intents/file[intent/panorama/panid='" + panId + "']" ;
@@ -299,8 +299,8 @@ namespace VeltaTro
 				string placement = Convert.ToString(position) + ",0" ;
 				string xpath2 = "/intents/file[intent/panorama/panid='" + panId + "']" +
 					"[intent/panorama/placement='" + placement + "']" ;
-            XmlNode node = ((XmlNode)doc).SelectSingleNode(xpath2) ; 
-				string path = ((XmlNode)node.Attributes["path"]).Value ;
+            XmlNode node = doc.SelectSingleNode(xpath2) ; 
+				string path = node.Attributes["path"].Value ;
 				photos.Add(fileMapping[Path.GetFileName(path)]) ;
 			}
 			string panDir = CreateHPStitchingXml(panId, photos, width) ;
@@ -396,7 +396,7 @@ namespace VeltaTro
 			string panFileBase = Path.GetFileNameWithoutExtension(exampleFileName) ;
 			string panFileName = panFileBase + "-P.jpg" ;
 
-			XmlNode parameters = ((XmlNode)doc).SelectSingleNode("printlist/parameters" );
+			XmlNode parameters = doc.SelectSingleNode("printlist/parameters" );
 
 			NewNode(parameters, "registration", xmlRegistration) ;
 			NewNode(parameters, "welcome",				xmlWelcome) ;
@@ -407,7 +407,7 @@ namespace VeltaTro
 
 			MpvWriter.RememberFile(folder + "\\" + panFileName) ;
 
-			XmlNode files = ((XmlNode)doc).SelectSingleNode("printlist/files") ;
+			XmlNode files = doc.SelectSingleNode("printlist/files") ;
 
 			foreach (string  photo in photos.ToArray(typeof(String))) {
 				NewNode(files, "file", SecurityElement.Escape(photo)) ;
@@ -441,11 +441,11 @@ namespace VeltaTro
 			}
 			string panFile ;
 
-			XmlNode parameters	= ((XmlNode)doc).SelectSingleNode("PanoramaDefinition/parameters" );
+			XmlNode parameters	= doc.SelectSingleNode("PanoramaDefinition/parameters" );
 			try {
 				NewNode(parameters, "layout", string.Format(xmlHpLayout, width)) ;
 				NewNode(parameters, "save", string.Format(xmlHpSave, SecurityElement.Escape(folder), SecurityElement.Escape(panFileName))) ;
-				XmlNode files = ((XmlNode)doc).SelectSingleNode("PanoramaDefinition/files") ;
+				XmlNode files = doc.SelectSingleNode("PanoramaDefinition/files") ;
 				NewNode(files, "inputfiletype", "JPG") ;
 
 				foreach (string  photo in photos.ToArray(typeof(String))) {

@@ -69,7 +69,7 @@ namespace VeltaTro
 
 			XmlDocument doc = new XmlDocument() ;
 			doc.LoadXml(turboAppXml) ;
-			XmlNode blades = ((XmlNode)doc.DocumentElement).SelectSingleNode("blades") ;
+			XmlNode blades = doc.DocumentElement.SelectSingleNode("blades") ;
 
 			// The root element must have a blades child, otherwise blades is null and this line
 			// throws.
