@@ -312,10 +312,9 @@ namespace VeltaTro {
     /// <returns>Everything in the structure, in textual format.</returns>
     public override string ToString()
     {
-      String s = null;
       // Header fields are separated by CR LF; the photo list's own text is appended directly after
       // the border, with no separator.
-      s = String.Format("Version: {0}\r\nOriginator: {1}\r\nPlugInName: {2}", 
+      String s = String.Format("Version: {0}\r\nOriginator: {1}\r\nPlugInName: {2}", 
         Version.ToString(), Originator.ToString(), HpLayoutPlugInName.ToString()); 
       s += "\r\nWhiteBorder: ";
       s += WhiteBorder.ToString();

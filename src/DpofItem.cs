@@ -82,8 +82,7 @@ namespace VeltaTro
 
     public override string ToString()
     {
-      string returnstr;
-      returnstr = "Item Quantity: " + m_Copies + "  Index: " + m_IndexPrint;
+      string returnstr = "Item Quantity: " + m_Copies + "  Index: " + m_IndexPrint;
       StringEnumerator enumstrlist = m_Images.GetEnumerator();
       enumstrlist.Reset();
       while (enumstrlist.MoveNext())

@@ -33,7 +33,6 @@ namespace VeltaTro
     public DpofParser(string dpofPath)
     {
       m_DpofFile = dpofPath;
-      return;
     }
 
     /*
@@ -42,9 +41,7 @@ namespace VeltaTro
     public ArrayList Parse()
     {
       // The constructor's string is read as the DPOF text itself, not opened as a file.
-      StringReader strmlines = new StringReader(m_DpofFile);
-      ArrayList returnarray = DpofLineIterator(strmlines);
-      return returnarray;
+      return DpofLineIterator(new StringReader(m_DpofFile));
     }
 
     private ArrayList DpofLineIterator(StringReader reader)

@@ -120,12 +120,11 @@ namespace VeltaTro
 		{
 			// IDs are "ID" plus the running number: image 5 gets ID5, with ID5_1 for its screen
 			// copy and ID5_0 for its thumbnail.
-			string imageNumberString = "ID" + imageNumber.ToString();
+			string id = "ID" + imageNumber.ToString();
 			++imageNumber;
 
-			string id = imageNumberString;
-			string id1 = imageNumberString + "_1";
-			string id0 = imageNumberString + "_0";
+			string id1 = id + "_1";
+			string id0 = id + "_0";
 
 			AddToAlbum(id);
 			AddAsset(screen, id1);

@@ -282,9 +282,6 @@ namespace VeltaTro
 			int width		= Convert.ToInt32(layout.Attributes["width"].Value) ;
 			int height		= Convert.ToInt32(layout.Attributes["height"].Value) ;
 
-			doc.LoadXml(intent) ;
-			xpath = "/intents/file[intent/panorama/panid='" + panId + "']" ;
-
 			// Only single-row layouts are handled; taller ones count as failures, and the loop in
 			// Execute moves on to the next sequence.
 			if (height > 1) {
@@ -520,8 +517,7 @@ namespace VeltaTro
 			string panoApp = (string) key.GetValue(appPathKey) ;
 			if (StitchType == TStitchingType.STITCH_HP && panoApp != null) {
 				string appFolder = (string) key.GetValue("AppFolder") ;
-				string fullPath = appFolder + "\\" + panoApp ;
-				panoApp = fullPath ;
+				panoApp = appFolder + "\\" + panoApp ;
 			}
 			if (panoApp == null) {
 				ISystem l = new SystemClass();

@@ -144,9 +144,7 @@ namespace VeltaTro
 			int bb = arg.LastIndexOf(@"\");
 			if(ff == 0 && bb == 0) return "";
 			int dd = Math.Max(ff,bb);
-			string s = arg;
-			s = s.Substring(dd+1);
-			return s;
+			return arg.Substring(dd+1);
 		}
 	}
 }

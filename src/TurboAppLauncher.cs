@@ -52,9 +52,8 @@ namespace VeltaTro
 		}
 
 		void ExecuteTurboApp(String turboAppName) {
-			string appname = TempFileName(Path.GetFileName(turboAppName)) ;
 			// Starting a .trb file depends on the shell's file association for that extension.
-			Process.Start(appname) ;
+			Process.Start(TempFileName(Path.GetFileName(turboAppName))) ;
 		}
 
 		void WriteTurboAppFile(String label, String turboAppXml) {
