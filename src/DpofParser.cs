@@ -48,7 +48,7 @@ namespace VeltaTro
     {
       ArrayList returnarray = new ArrayList();
       bool jobfound = false;
-      bool newlineWritten = false;
+      bool imageFound = false;
       DpofItem newjob = new DpofItem();
 
       while (reader.Peek() > -1)
@@ -68,11 +68,11 @@ namespace VeltaTro
           jobfound = true;
           // A new header closes the current job only if it has collected at least one image;
           // otherwise that job's fields carry over into the next job.
-          if (newlineWritten)
+          if (imageFound)
           {
             returnarray.Add(newjob);
             newjob = new DpofItem();
-            newlineWritten = false;
+            imageFound = false;
           }
         }
 
@@ -137,14 +137,14 @@ namespace VeltaTro
             if (temp.GetLength(0)==3)
             {
               newjob.AddImage(temp[1].Trim());
-              newlineWritten = true;
+              imageFound = true;
             }
           }
         }
       }
 
       // The last job is kept if it has an image, as a header keeps the ones before it.
-      if (newlineWritten)
+      if (imageFound)
         returnarray.Add(newjob);
 
       return returnarray;

@@ -176,9 +176,9 @@ namespace VeltaTro
 					ExecuteStitching(intent, panId, fileMapping) ;
             }
          } catch (Exception e) {
-            ISystem l = new SystemClass() ;
-            MessageBox.Show(l.GetLocalString(IDS_PANO_EXCEPTION) + e.Message, 
-					l.GetLocalString(IDS_TITLE)) ;
+            ISystem system = new SystemClass() ;
+            MessageBox.Show(system.GetLocalString(IDS_PANO_EXCEPTION) + e.Message, 
+					system.GetLocalString(IDS_TITLE)) ;
          }
 		}
 
@@ -228,8 +228,8 @@ namespace VeltaTro
 			else if (StitchType == TStitchingType.STITCH_HP)
 				ExecuteHPStitching(intent, panId, fileMapping) ;
 			else {
-				ISystem l = new SystemClass() ;
-				throw new Exception(l.GetLocalString(IDS_NO_STITCHING_SW));
+				ISystem system = new SystemClass() ;
+				throw new Exception(system.GetLocalString(IDS_NO_STITCHING_SW));
 			}
 		}
 
@@ -285,9 +285,9 @@ namespace VeltaTro
 			// Only single-row layouts are handled; taller ones count as failures, and the loop in
 			// Execute moves on to the next sequence.
 			if (height > 1) {
-				ISystem l = new SystemClass();
-				MessageBox.Show(l.GetLocalString(IDS_XML_PROBLEM), 
-					l.GetLocalString(IDS_TITLE)) ;
+				ISystem system = new SystemClass();
+				MessageBox.Show(system.GetLocalString(IDS_XML_PROBLEM), 
+					system.GetLocalString(IDS_TITLE)) ;
 				failures++ ;
 				return ;
 			}
@@ -316,9 +316,9 @@ namespace VeltaTro
 			else if (10 == err)
 				MpvWriter.RememberFile(panDir) ;
 			else if (5 == err || 7 == err || 8 == err) {
-				ISystem l = new SystemClass();
-				MessageBox.Show(l.GetLocalString(IDS_PANO_PSA_FAIL), 
-					l.GetLocalString(IDS_TITLE)) ;
+				ISystem system = new SystemClass();
+				MessageBox.Show(system.GetLocalString(IDS_PANO_PSA_FAIL), 
+					system.GetLocalString(IDS_TITLE)) ;
 				failures++ ;
 			} else
 				failures++ ;
@@ -453,9 +453,9 @@ namespace VeltaTro
 				doc.Save(writer) ;
 				writer.Close() ;
 			} catch {
-				ISystem l = new SystemClass();
-				MessageBox.Show(l.GetLocalString(IDS_PANO_RESTITCH), 
-					l.GetLocalString(IDS_TITLE)) ;
+				ISystem system = new SystemClass();
+				MessageBox.Show(system.GetLocalString(IDS_PANO_RESTITCH), 
+					system.GetLocalString(IDS_TITLE)) ;
 				failures++ ;
 				panFile = "" ;
 			}
@@ -490,19 +490,19 @@ namespace VeltaTro
 				registryKeyString = HpBaseKey ;
 				minRegistryVersion= 1 ;
 			} else {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_NO_STITCHING_SW));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_NO_STITCHING_SW));
 			}
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(registryKeyString) ;
 			if (key == null) {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_PANO_REG_ERR));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_PANO_REG_ERR));
 			}
 
 			string registryVersion = (string) key.GetValue(versionKey) ;
 			if (registryVersion == null) {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_PANO_REG_ERR));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_PANO_REG_ERR));
 			}
 			// A new NumberFormatInfo is culture-invariant, so a period is read as the decimal
 			// point whatever the user's regional settings.
@@ -510,8 +510,8 @@ namespace VeltaTro
 			fi.CurrencyDecimalSeparator = "." ;
 			double regVersion = Double.Parse(registryVersion,fi) ;
 			if (regVersion < minRegistryVersion) {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_PANO_REG_ERR));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_PANO_REG_ERR));
 			}
 			
 			string panoApp = (string) key.GetValue(appPathKey) ;
@@ -520,12 +520,12 @@ namespace VeltaTro
 				panoApp = appFolder + "\\" + panoApp ;
 			}
 			if (panoApp == null) {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_PANO_REG_ERR));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_PANO_REG_ERR));
 			}
 			if (!System.IO.File.Exists(panoApp)) {
-				ISystem l = new SystemClass();
-				throw new Exception(l.GetLocalString(IDS_NO_STITCHING_SW));
+				ISystem system = new SystemClass();
+				throw new Exception(system.GetLocalString(IDS_NO_STITCHING_SW));
 			}
 
 			return panoApp ;

@@ -140,11 +140,11 @@ namespace VeltaTro
       /// </summary>
       private string CrackPath(string arg)
 		{
-			int ff = arg.LastIndexOf("/");
-			int bb = arg.LastIndexOf(@"\");
-			if(ff == 0 && bb == 0) return "";
-			int dd = Math.Max(ff,bb);
-			return arg.Substring(dd+1);
+			int lastSlash = arg.LastIndexOf("/");
+			int lastBackslash = arg.LastIndexOf(@"\");
+			if(lastSlash == 0 && lastBackslash == 0) return "";
+			int lastSeparator = Math.Max(lastSlash,lastBackslash);
+			return arg.Substring(lastSeparator+1);
 		}
 	}
 }
