@@ -129,21 +129,20 @@ namespace VeltaTro
 		return;
 	  }
 
-      XmlNode execIntent = InsertIntent(id, label, type);
-      execIntent = execIntent.SelectSingleNode("FileList");
+      XmlNode fileList = InsertIntent(id, label, type).SelectSingleNode("FileList");
 
-      XmlNode fileProp = AppendElement(execIntent, "FileProperties");
+      XmlNode fileProp = AppendElement(fileList, "FileProperties");
       AppendElement(fileProp, "ViewName");
       AppendElementText(fileProp, "FileName", file);
     }
 
     private XmlNode InsertIntent(String intentId, String label, String type)
     {
-      String x = "ExecIntentList/Intent[IntentId='" + intentId + "']";
+      String xpath = "ExecIntentList/Intent[IntentId='" + intentId + "']";
 
       // Reuses an existing Intent with the same IntentId, so two files for intent 7 end up as two
       // FileProperties under one FileList.
-      XmlNode intent = output.SelectSingleNode(x);
+      XmlNode intent = output.SelectSingleNode(xpath);
       if (intent != null)
       {
         return intent;

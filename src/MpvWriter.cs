@@ -162,8 +162,8 @@ namespace VeltaTro
 		{
 			XmlElement Still = AddElement(assetList, "mpv:Still");
 			Still.SetAttribute("id", strUrlMpv, refId);
-			XmlElement LastURI = AddElement(Still, "mpv:LastURL");
-			LastURI.InnerText = fileName;
+			XmlElement LastURL = AddElement(Still, "mpv:LastURL");
+			LastURL.InnerText = fileName;
 
 			return Still;
 		}
@@ -186,22 +186,21 @@ namespace VeltaTro
 
 			XmlNode ManifestMetadata = AddElement(Manifest, "nmf:Metadata");
 			XmlNode ManifestDescription = AddElement(ManifestMetadata, "file:ManifestProperties");
-			XmlNode ManifestProperties = AddElement(ManifestDescription, "file:ProfileBag");
-			XmlNode Profile1= AddElement(ManifestProperties, "file:Profile");
+			XmlNode ProfileBag = AddElement(ManifestDescription, "file:ProfileBag");
+			XmlNode Profile1= AddElement(ProfileBag, "file:Profile");
 			Profile1.InnerXml = strUrlMpv;
-			XmlNode Profile2 = AddElement(ManifestProperties, "file:Profile");
+			XmlNode Profile2 = AddElement(ProfileBag, "file:Profile");
 			Profile2.InnerXml = strUrlMpvp;
 
-			// Reuses ManifestMetadata to hold the Album element, so the Foreground added at the
-			// end lands under Album, where xpathAlbum looks for it.
-			ManifestMetadata = AddElement(Manifest, "mpvp:Album");
-			XmlNode AlbumMetadata = AddElement(ManifestMetadata, "nmf:Metadata");
+			// The Foreground added at the end lands under Album, where xpathAlbum looks for it.
+			XmlNode Album = AddElement(Manifest, "mpvp:Album");
+			XmlNode AlbumMetadata = AddElement(Album, "nmf:Metadata");
 			XmlNode AlbumDescription = AddElement(AlbumMetadata, "dc:Properties");
 			XmlNode AlbumTitle = AddElement(AlbumDescription, "dc:title");
 			AlbumTitle.InnerXml = title;
 
 			AddElement(Manifest, "mpv:AssetList"); // Add AssetList
-			AddElement(ManifestMetadata, "mpvp:Foreground"); // Add Foreground too
+			AddElement(Album, "mpvp:Foreground"); // Add Foreground too
 		}
 
 		private XmlElement AddElement(XmlNode parent, string elementName)
