@@ -101,8 +101,8 @@ namespace VeltaTro
 			m_BinPackerData.WhiteBorder = borders;
 	
 			// Read the dpof file for image/quantity to load  "sizeToAdd" data collection 
-			for(int count = 0; count < dpofs.Count; count++) {
-				DpofItem dpof = (DpofItem) dpofs[count];
+			for(int item = 0; item < dpofs.Count; item++) {
+				DpofItem dpof = (DpofItem) dpofs[item];
 				// Index-print entries are skipped.
 				if(!dpof.IndexPrint) {
 					StringCollection images = dpof.GetImages();    
